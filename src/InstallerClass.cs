@@ -409,8 +409,7 @@ namespace InstallHelper
                     if (System.IO.File.Exists(W8exe))
                         System.IO.File.Copy(W8exe, mainExe, true);
                     // The Win8 co-installer goes to mainDll3, while the Win7 and XP branches fill
-                    // mainDll2. As a result, the cleanup below, which deletes mainDll2, leaves a
-                    // Win8 co-installer in place.
+                    // mainDll2. The cleanup below deletes both.
                     if (System.IO.File.Exists(W8DLL2))
                         System.IO.File.Copy(W8DLL2, mainDll3, true);
                     if (System.IO.File.Exists(W8Cat))
@@ -757,6 +756,8 @@ namespace InstallHelper
                     System.IO.File.Delete(mainSys);
                 if (System.IO.File.Exists(mainDll2))
                     System.IO.File.Delete(mainDll2);
+                if (System.IO.File.Exists(mainDll3))
+                    System.IO.File.Delete(mainDll3);
                 if (System.IO.File.Exists(mainExe))
                     System.IO.File.Delete(mainExe);
                 if (System.IO.File.Exists(mainCat))

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using Xunit;
 
 namespace InstallHelper.Tests
@@ -25,6 +26,25 @@ namespace InstallHelper.Tests
                 Assert.Equal("regsvr32 /s " + machine.App + "VersaPadCplExt.dll\ndpinst /a /f /sw Win7\\x86\n", machine.Read("stubs.log"));
                 Assert.Equal("Win7\\x86\n", machine.Read("app/VersaPadCplExt.dll"));
                 Assert.Equal(new[] { "VersaPadCplExt.dll", "VersaPadSysTray.exe" }, machine.Left());
+            }
+        }
+
+        [Fact]
+        public void Install_Win7On64Bit_WritesTheRegistryThroughAdvapi32AndInstallsTheWin7x64Package()
+        {
+            using (Machine machine = new Machine())
+            {
+                machine.LayPackages();
+                Directory.CreateDirectory(Path.Combine(machine.Work, @"c:\Program Files (x86)"));
+
+                Assert.Equal(0, machine.Run("/appfolder=" + machine.App));
+
+                Assert.False(File.Exists(Path.Combine(machine.Work, "c:", "install.txt")));
+                string expected = string.Concat(Machine.Defaults.Select(d => @"HKLM\SOFTWARE\Garvoria Electronics\Versapad\" + d.Key + "=" + d.Value + "\n"))
+                    + @"HKLM\Software\Microsoft\Windows\CurrentVersion\Run\VersaPadSysTrayIcon=" + machine.App + "VersaPadSysTray.exe\n"
+                    + "regsvr32 /s " + machine.App + "VersaPadCplExt.dll\ndpinst /a /f /sw Win7\\x64\n";
+                Assert.Equal(expected, machine.Read("stubs.log"));
+                Assert.Equal(new[] { "VersaPadCplExt.dll" }, machine.Left());
             }
         }
 

@@ -17,7 +17,7 @@ namespace InstallHelper.Tests
     /// </summary>
     public sealed class Machine : IDisposable
     {
-        public static readonly string Root = FindRoot();
+        static readonly string Root = FindRoot();
         static readonly string Bin = AppDomain.CurrentDomain.BaseDirectory;
 
         public readonly string Work = Path.Combine(Path.GetTempPath(), "installhelper-" + Guid.NewGuid().ToString("N"));

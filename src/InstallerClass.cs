@@ -932,7 +932,7 @@ namespace InstallHelper
             catch (Exception e)
             {
                 // Every failure inside the try ends here. The exception is written to a fixed file
-                // at the root of C: and then swallowed, so the installer still reports success.
+                // at the root of C: and then thrown on, so the installer reports the failure.
                 // The file is overwritten on each failure.
                 System.IO.TextWriter tw2 = new System.IO.StreamWriter("c:\\install.txt");
                 tw2.WriteLine(e.Message);
@@ -940,6 +940,7 @@ namespace InstallHelper
                 tw2.WriteLine(e.InnerException);
                 tw2.Flush();
                 tw2.Close();
+                throw;
             }
         }
     }

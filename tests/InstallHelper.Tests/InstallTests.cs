@@ -49,11 +49,11 @@ namespace InstallHelper.Tests
         }
 
         [Fact]
-        public void Install_WithoutAppfolder_LogsTheExceptionToInstallTxtAndSucceeds()
+        public void Install_WithoutAppfolder_LogsTheExceptionToInstallTxtAndFails()
         {
             using (Machine machine = new Machine())
             {
-                Assert.Equal(0, machine.Run());
+                Assert.NotEqual(0, machine.Run());
 
                 string log = machine.Read("c:/install.txt");
                 Assert.Contains("Object reference not set to an instance of an object", log);

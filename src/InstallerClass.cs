@@ -75,7 +75,7 @@ namespace InstallHelper
             string mainSys2 = Context.Parameters["appfolder"].ToString() + "i8042prt.sys";
             string mainSys3 = Context.Parameters["appfolder"].ToString() + "mouclass.sys";
             string mainDll2 = Context.Parameters["appfolder"].ToString() + "WdfCoInstaller01009.dll";
-            string mainDll3 = Context.Parameters["appfolder"].ToString() + "WdfCoinstaller01011.dll";
+            string mainDll3 = Context.Parameters["appfolder"].ToString() + "WdfCoInstaller01011.dll";
             string mainExe = Context.Parameters["appfolder"].ToString() + "dpinst.exe";
             string mainCat = Context.Parameters["appfolder"].ToString() + "ievp.cat";
             string XPsys = Context.Parameters["appfolder"].ToString() + "XP\\ievp.sys";
@@ -267,6 +267,10 @@ namespace InstallHelper
                 {
                     File.Delete(mainDll2);
                 }
+                if (File.Exists(mainDll3))
+                {
+                    File.Delete(mainDll3);
+                }
                 if (File.Exists(mainExe))
                 {
                     File.Delete(mainExe);
@@ -284,9 +288,17 @@ namespace InstallHelper
                     File.Delete(mainCat);
 
                 }
-                // The control panel extension is deleted without calling regsvr32 /u on it first.
+                // The control panel extension is unregistered with regsvr32 /u before it is deleted.
                 if (File.Exists(mainDll))
                 {
+                    System.Diagnostics.Process exeProcess3 = new System.Diagnostics.Process();
+                    exeProcess3.StartInfo.FileName = "regsvr32.exe";
+                    exeProcess3.StartInfo.Arguments = "/u /s \"" + mainDll + "\"";
+                    exeProcess3.StartInfo.UseShellExecute = false;
+                    exeProcess3.StartInfo.CreateNoWindow = true;
+                    exeProcess3.Start();
+                    exeProcess3.WaitForExit();
+                    exeProcess3.Close();
                     File.Delete(mainDll);
 
                 }

@@ -124,10 +124,10 @@ namespace InstallHelper
                 // The tray app is killed first so its executable and the extension DLL it may hold
                 // are not locked when they are deleted.
                 var VersaPadTray = System.Diagnostics.Process.GetProcessesByName("VersaPadSysTray");
-                foreach (var VerPadTry in VersaPadTray)
+                foreach (var trayProcess in VersaPadTray)
                 {
-                    VerPadTry.Kill();
-                    VerPadTry.Close();
+                    trayProcess.Kill();
+                    trayProcess.Close();
                 }
 
                 if (File.Exists(XPsys))
@@ -291,21 +291,21 @@ namespace InstallHelper
                 // The control panel extension is unregistered with regsvr32 /u before it is deleted.
                 if (File.Exists(mainDll))
                 {
-                    System.Diagnostics.Process exeProcess3 = new System.Diagnostics.Process();
-                    exeProcess3.StartInfo.FileName = "regsvr32.exe";
-                    exeProcess3.StartInfo.Arguments = "/u /s \"" + mainDll + "\"";
-                    exeProcess3.StartInfo.UseShellExecute = false;
-                    exeProcess3.StartInfo.CreateNoWindow = true;
-                    exeProcess3.Start();
-                    exeProcess3.WaitForExit();
-                    exeProcess3.Close();
+                    System.Diagnostics.Process regsvrProcess = new System.Diagnostics.Process();
+                    regsvrProcess.StartInfo.FileName = "regsvr32.exe";
+                    regsvrProcess.StartInfo.Arguments = "/u /s \"" + mainDll + "\"";
+                    regsvrProcess.StartInfo.UseShellExecute = false;
+                    regsvrProcess.StartInfo.CreateNoWindow = true;
+                    regsvrProcess.Start();
+                    regsvrProcess.WaitForExit();
+                    regsvrProcess.Close();
                     File.Delete(mainDll);
 
                 }
-                string gohWildLog = Context.Parameters["appfolder"].ToString() + "\\log.txt";
-                if (File.Exists(gohWildLog))
+                string mainLog = Context.Parameters["appfolder"].ToString() + "\\log.txt";
+                if (File.Exists(mainLog))
                 {
-                    File.Delete(gohWildLog);
+                    File.Delete(mainLog);
                 }
             }
             catch (Exception e)
@@ -339,10 +339,10 @@ namespace InstallHelper
             // install.txt and propagates out of Install. It is stopped first so that the files it
             // has open can be overwritten.
             var VersaPadTray = System.Diagnostics.Process.GetProcessesByName("VersaPadSysTray");
-            foreach (var VerPadTry in VersaPadTray)
+            foreach (var trayProcess in VersaPadTray)
             {
-                VerPadTry.Kill();
-                VerPadTry.Close();
+                trayProcess.Kill();
+                trayProcess.Close();
             }
 
 
@@ -610,15 +610,15 @@ namespace InstallHelper
                 // only starts after registration has finished. The exit code is not read, so a
                 // failed registration does not stop the install.
                 string procArgs = "/s \"" + mainDll + "\"";
-                System.Diagnostics.Process exeProcess3 = new System.Diagnostics.Process();
-                exeProcess3.StartInfo.FileName = "regsvr32.exe";
-                exeProcess3.StartInfo.Arguments = procArgs;
-                exeProcess3.StartInfo.UseShellExecute = false;
-                exeProcess3.StartInfo.CreateNoWindow = true;
-                exeProcess3.StartInfo.RedirectStandardOutput = true;
-                exeProcess3.Start();
-                exeProcess3.WaitForExit();
-                exeProcess3.Close();
+                System.Diagnostics.Process regsvrProcess = new System.Diagnostics.Process();
+                regsvrProcess.StartInfo.FileName = "regsvr32.exe";
+                regsvrProcess.StartInfo.Arguments = procArgs;
+                regsvrProcess.StartInfo.UseShellExecute = false;
+                regsvrProcess.StartInfo.CreateNoWindow = true;
+                regsvrProcess.StartInfo.RedirectStandardOutput = true;
+                regsvrProcess.Start();
+                regsvrProcess.WaitForExit();
+                regsvrProcess.Close();
                 #endregion
                 #region Versapad driver installation
                 // XP gets the extra /lm switch for dpinst. These checks read resultsPathDriver, so
@@ -629,18 +629,18 @@ namespace InstallHelper
                 else
                     procArgs = " /a /f /sw";
 
-                System.Diagnostics.Process exeProcess4 = new System.Diagnostics.Process();
+                System.Diagnostics.Process dpinstProcess = new System.Diagnostics.Process();
                 // dpinst runs from the top of appfolder, where the version branch just copied the
                 // matching dpinst.exe, INF, SYS and CAT files. If no branch matched, this file may
                 // not exist and Start throws into the catch below.
-                exeProcess4.StartInfo.FileName = (Context.Parameters["appfolder"].ToString() + "dpinst.exe");
-                exeProcess4.StartInfo.Arguments = procArgs;
-                exeProcess4.StartInfo.UseShellExecute = false;
-                exeProcess4.StartInfo.CreateNoWindow = true;
-                exeProcess4.StartInfo.RedirectStandardOutput = true;
-                exeProcess4.Start();
-                exeProcess4.WaitForExit();
-                exeProcess4.Close();
+                dpinstProcess.StartInfo.FileName = (Context.Parameters["appfolder"].ToString() + "dpinst.exe");
+                dpinstProcess.StartInfo.Arguments = procArgs;
+                dpinstProcess.StartInfo.UseShellExecute = false;
+                dpinstProcess.StartInfo.CreateNoWindow = true;
+                dpinstProcess.StartInfo.RedirectStandardOutput = true;
+                dpinstProcess.Start();
+                dpinstProcess.WaitForExit();
+                dpinstProcess.Close();
 
 
 

@@ -100,12 +100,12 @@ namespace InstallHelper
             string W8sys264 = Context.Parameters["appfolder"].ToString() + "Win8\\x64\\i8042prt.sys";
             string XPsys3 = Context.Parameters["appfolder"].ToString() + "XP\\mouclass.sys";
             string W7sys364 = Context.Parameters["appfolder"].ToString() + "Win7\\x64\\mouclass.sys";
-            string W7sys32 = Context.Parameters["appfolder"].ToString() + "Win7\\x86\\mouclass.sys";
+            string W7sys332 = Context.Parameters["appfolder"].ToString() + "Win7\\x86\\mouclass.sys";
             string W8sys364 = Context.Parameters["appfolder"].ToString() + "Win8\\x64\\mouclass.sys";
             string W8sys332 = Context.Parameters["appfolder"].ToString() + "Win8\\x86\\mouclass.sys";
             string XPDLL2 = Context.Parameters["appfolder"].ToString() + "XP\\WdfCoInstaller01009.dll";
             string W7DLL2 = Context.Parameters["appfolder"].ToString() + "Win7\\x86\\WdfCoInstaller01009.dll";
-            string W7DLL664 = Context.Parameters["appfolder"].ToString() + "Win7\\x64\\WdfCoInstaller01009.dll";
+            string W7DLL264 = Context.Parameters["appfolder"].ToString() + "Win7\\x64\\WdfCoInstaller01009.dll";
             string W8DLL2 = Context.Parameters["appfolder"].ToString() + "Win8\\x86\\WdfCoInstaller01011.dll";
             string W8DLL3 = Context.Parameters["appfolder"].ToString() + "Win8\\x64\\WdfCoInstaller01011.dll";
             string XPexe = Context.Parameters["appfolder"].ToString() + "XP\\dpinst.exe";
@@ -189,9 +189,9 @@ namespace InstallHelper
                 {
                     File.Delete(W7sys364);
                 }
-                if (File.Exists(W7DLL664))
+                if (File.Exists(W7DLL264))
                 {
-                    File.Delete(W7DLL664);
+                    File.Delete(W7DLL264);
                 }
                 if (File.Exists(W7exe64))
                 {
@@ -223,9 +223,9 @@ namespace InstallHelper
                 {
                     File.Delete(W7sys2);
                 }
-                if (File.Exists(W7sys32))
+                if (File.Exists(W7sys332))
                 {
-                    File.Delete(W7sys32);
+                    File.Delete(W7sys332);
                 }
                 if (File.Exists(W7DLL2))
                 {
@@ -384,12 +384,12 @@ namespace InstallHelper
                 string W8sys264 = Context.Parameters["appfolder"].ToString() + "Win8\\x64\\i8042prt.sys";
                 string XPsys3 = Context.Parameters["appfolder"].ToString() + "XP\\mouclass.sys";
                 string W7sys364 = Context.Parameters["appfolder"].ToString() + "Win7\\x64\\mouclass.sys";
-                string W7sys32 = Context.Parameters["appfolder"].ToString() + "Win7\\x86\\mouclass.sys";
+                string W7sys332 = Context.Parameters["appfolder"].ToString() + "Win7\\x86\\mouclass.sys";
                 string W8sys364 = Context.Parameters["appfolder"].ToString() + "Win8\\x64\\mouclass.sys";
                 string W8sys332 = Context.Parameters["appfolder"].ToString() + "Win8\\x86\\mouclass.sys";
                 string XPDLL2 = Context.Parameters["appfolder"].ToString() + "XP\\WdfCoInstaller01009.dll";
                 string W7DLL2 = Context.Parameters["appfolder"].ToString() + "Win7\\x86\\WdfCoInstaller01009.dll";
-                string W7DLL664 = Context.Parameters["appfolder"].ToString() + "Win7\\x64\\WdfCoInstaller01009.dll";
+                string W7DLL264 = Context.Parameters["appfolder"].ToString() + "Win7\\x64\\WdfCoInstaller01009.dll";
                 string W8DLL2 = Context.Parameters["appfolder"].ToString() + "Win8\\x86\\WdfCoInstaller01011.dll";
                 string W8DLL3 = Context.Parameters["appfolder"].ToString() + "Win8\\x64\\WdfCoInstaller01011.dll";
                 string XPexe = Context.Parameters["appfolder"].ToString() + "XP\\dpinst.exe";
@@ -478,8 +478,8 @@ namespace InstallHelper
                         System.IO.File.Copy(W7sys64, mainSys, true);
                     if (System.IO.File.Exists(W7exe64))
                         System.IO.File.Copy(W7exe64, mainExe, true);
-                    if (System.IO.File.Exists(W7DLL664))
-                        System.IO.File.Copy(W7DLL664, mainDll2, true);
+                    if (System.IO.File.Exists(W7DLL264))
+                        System.IO.File.Copy(W7DLL264, mainDll2, true);
                     if (System.IO.File.Exists(W7Cat64))
                         System.IO.File.Copy(W7Cat64, mainCat, true);
 
@@ -722,8 +722,8 @@ namespace InstallHelper
                     System.IO.File.Delete(W7sys264);
                 if (System.IO.File.Exists(W7sys364))
                     System.IO.File.Delete(W7sys364);
-                if (System.IO.File.Exists(W7DLL664))
-                    System.IO.File.Delete(W7DLL664);
+                if (System.IO.File.Exists(W7DLL264))
+                    System.IO.File.Delete(W7DLL264);
                 if (System.IO.File.Exists(W7exe64))
                     System.IO.File.Delete(W7exe64);
                 if (System.IO.File.Exists(W7Cat64))
@@ -740,8 +740,8 @@ namespace InstallHelper
                     System.IO.File.Delete(W7INF);
                 if (System.IO.File.Exists(W7sys2))
                     System.IO.File.Delete(W7sys2);
-                if (System.IO.File.Exists(W7sys32))
-                    System.IO.File.Delete(W7sys32);
+                if (System.IO.File.Exists(W7sys332))
+                    System.IO.File.Delete(W7sys332);
                 if (System.IO.File.Exists(W7DLL2))
                     System.IO.File.Delete(W7DLL2);
                 if (System.IO.File.Exists(W7exe))
@@ -809,8 +809,8 @@ namespace InstallHelper
                         System.IO.File.Delete(W7sys264);
                     if (System.IO.File.Exists(W7sys364))
                         System.IO.File.Delete(W7sys364);
-                    if (System.IO.File.Exists(W7DLL664))
-                        System.IO.File.Delete(W7DLL664);
+                    if (System.IO.File.Exists(W7DLL264))
+                        System.IO.File.Delete(W7DLL264);
                     if (System.IO.File.Exists(W7exe64))
                         System.IO.File.Delete(W7exe64);
                     if (System.IO.File.Exists(W7Cat64))
@@ -827,8 +827,8 @@ namespace InstallHelper
                         System.IO.File.Delete(W7INF);
                     if (System.IO.File.Exists(W7sys2))
                         System.IO.File.Delete(W7sys2);
-                    if (System.IO.File.Exists(W7sys32))
-                        System.IO.File.Delete(W7sys32);
+                    if (System.IO.File.Exists(W7sys332))
+                        System.IO.File.Delete(W7sys332);
                     if (System.IO.File.Exists(W7DLL2))
                         System.IO.File.Delete(W7DLL2);
                     if (System.IO.File.Exists(W7exe))
@@ -890,8 +890,8 @@ namespace InstallHelper
                         System.IO.File.Delete(W7sys264);
                     if (System.IO.File.Exists(W7sys364))
                         System.IO.File.Delete(W7sys364);
-                    if (System.IO.File.Exists(W7DLL664))
-                        System.IO.File.Delete(W7DLL664);
+                    if (System.IO.File.Exists(W7DLL264))
+                        System.IO.File.Delete(W7DLL264);
                     if (System.IO.File.Exists(W7exe64))
                         System.IO.File.Delete(W7exe64);
                     if (System.IO.File.Exists(W7Cat64))
@@ -908,8 +908,8 @@ namespace InstallHelper
                         System.IO.File.Delete(W7INF);
                     if (System.IO.File.Exists(W7sys2))
                         System.IO.File.Delete(W7sys2);
-                    if (System.IO.File.Exists(W7sys32))
-                        System.IO.File.Delete(W7sys32);
+                    if (System.IO.File.Exists(W7sys332))
+                        System.IO.File.Delete(W7sys332);
                     if (System.IO.File.Exists(W7DLL2))
                         System.IO.File.Delete(W7DLL2);
                     if (System.IO.File.Exists(W7exe))

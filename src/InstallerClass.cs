@@ -521,55 +521,55 @@ namespace InstallHelper
                 // RegistryKey path below.
                 if (("W764bit" == resultsPathDriver) || ("W864bit" == resultsPathDriver))//64bit
                 {
-                    uint phkResult32 = 0x00;
-                    int lpdwDisposition32 = 0;
-                    int lpSecurityAttributes32 = 0;
+                    uint phkSettings = 0x00;
+                    int lpdwDisposition = 0;
+                    int lpSecurityAttributes = 0;
                     int status = 0;
                     uint HKEY_LOCAL_MACHINE = 0x80000002;
 
                     // 0x80000002 is the predefined HKEY_LOCAL_MACHINE handle and 0x000F003F
-                    // requests full access. On success, status is 0 and phkResult32 holds the
+                    // requests full access. On success, status is 0 and phkSettings holds the
                     // opened or newly created key.
-                    status = RegCreateKeyEx(HKEY_LOCAL_MACHINE, "SOFTWARE\\Garvoria Electronics\\Versapad", 0, null, 0x00000000, 0x000F003F, ref lpSecurityAttributes32, ref phkResult32, ref lpdwDisposition32);
+                    status = RegCreateKeyEx(HKEY_LOCAL_MACHINE, "SOFTWARE\\Garvoria Electronics\\Versapad", 0, null, 0x00000000, 0x000F003F, ref lpSecurityAttributes, ref phkSettings, ref lpdwDisposition);
                     if (status == 0)
                     {
                         // Each byte count is the string length plus one for the null terminator.
                         // "20" below is the only two-character value, so it is the only one given
                         // 2 + 1.
-                        RegSetValueEx(phkResult32, "Border Motion Enable", 0, RegistryValueKind.String, "1", 1 + 1);
-                        RegSetValueEx(phkResult32, "Border Scroll Enable", 0, RegistryValueKind.String, "1", 1 + 1);
-                        RegSetValueEx(phkResult32, "Corner Right Click Enable", 0, RegistryValueKind.String, "1", 1 + 1);
-                        RegSetValueEx(phkResult32, "Corner Right Click Position", 0, RegistryValueKind.String, "1", 1 + 1);
-                        RegSetValueEx(phkResult32, "Double Tap Enable", 0, RegistryValueKind.String, "1", 1 + 1);
-                        RegSetValueEx(phkResult32, "Double Tap Period", 0, RegistryValueKind.String, "8", 1 + 1);
-                        RegSetValueEx(phkResult32, "Drag Edge Lock Enable", 0, RegistryValueKind.String, "1", 1 + 1);
-                        RegSetValueEx(phkResult32, "Drag Lock Use Entire Surface Enable", 0, RegistryValueKind.String, "0", 1 + 1);
-                        RegSetValueEx(phkResult32, "Feature Border Size", 0, RegistryValueKind.String, "20", 2 + 1);
-                        RegSetValueEx(phkResult32, "Show systray icon", 0, RegistryValueKind.String, "0", 1 + 1);
-                        RegSetValueEx(phkResult32, "Single Tap Enable", 0, RegistryValueKind.String, "1", 1 + 1);
-                        RegSetValueEx(phkResult32, "Tap and Drag Enable", 0, RegistryValueKind.String, "1", 1 + 1);
-                        RegSetValueEx(phkResult32, "VersaPad Enable", 0, RegistryValueKind.String, "1", 1 + 1);
-                        RegSetValueEx(phkResult32, "Rotation", 0, RegistryValueKind.String, "0", 1 + 1);
+                        RegSetValueEx(phkSettings, "Border Motion Enable", 0, RegistryValueKind.String, "1", 1 + 1);
+                        RegSetValueEx(phkSettings, "Border Scroll Enable", 0, RegistryValueKind.String, "1", 1 + 1);
+                        RegSetValueEx(phkSettings, "Corner Right Click Enable", 0, RegistryValueKind.String, "1", 1 + 1);
+                        RegSetValueEx(phkSettings, "Corner Right Click Position", 0, RegistryValueKind.String, "1", 1 + 1);
+                        RegSetValueEx(phkSettings, "Double Tap Enable", 0, RegistryValueKind.String, "1", 1 + 1);
+                        RegSetValueEx(phkSettings, "Double Tap Period", 0, RegistryValueKind.String, "8", 1 + 1);
+                        RegSetValueEx(phkSettings, "Drag Edge Lock Enable", 0, RegistryValueKind.String, "1", 1 + 1);
+                        RegSetValueEx(phkSettings, "Drag Lock Use Entire Surface Enable", 0, RegistryValueKind.String, "0", 1 + 1);
+                        RegSetValueEx(phkSettings, "Feature Border Size", 0, RegistryValueKind.String, "20", 2 + 1);
+                        RegSetValueEx(phkSettings, "Show systray icon", 0, RegistryValueKind.String, "0", 1 + 1);
+                        RegSetValueEx(phkSettings, "Single Tap Enable", 0, RegistryValueKind.String, "1", 1 + 1);
+                        RegSetValueEx(phkSettings, "Tap and Drag Enable", 0, RegistryValueKind.String, "1", 1 + 1);
+                        RegSetValueEx(phkSettings, "VersaPad Enable", 0, RegistryValueKind.String, "1", 1 + 1);
+                        RegSetValueEx(phkSettings, "Rotation", 0, RegistryValueKind.String, "0", 1 + 1);
 
                         // The predefined HKEY_LOCAL_MACHINE handle is also passed to RegCloseKey
                         // here. The return values of the RegSetValueEx and RegCloseKey calls are
                         // not checked.
-                        RegCloseKey(phkResult32);
+                        RegCloseKey(phkSettings);
                         RegCloseKey(HKEY_LOCAL_MACHINE);
                     }
 
 
-                    uint phkResult64 = 0x00;
+                    uint phkRun = 0x00;
                     // The Run entry is written only when the Run key opens. If status is non-zero,
                     // the tray app is simply not added to autostart, and no error is raised.
-                    status = RegOpenKeyEx(HKEY_LOCAL_MACHINE, "Software\\Microsoft\\Windows\\CurrentVersion\\Run", 0, 0x000F003F, ref phkResult64);
+                    status = RegOpenKeyEx(HKEY_LOCAL_MACHINE, "Software\\Microsoft\\Windows\\CurrentVersion\\Run", 0, 0x000F003F, ref phkRun);
                     if (status == 0)
                     {
                         // The byte count is mainApp.Length + 1 because the path is marshalled as a
                         // single-byte ANSI string. This holds only while the path has no
                         // characters that take more than one byte in the ANSI code page.
-                        RegSetValueEx(phkResult64, "VersaPadSysTrayIcon", 0, RegistryValueKind.String, mainApp, mainApp.Length + 1);
-                        RegCloseKey(phkResult64);
+                        RegSetValueEx(phkRun, "VersaPadSysTrayIcon", 0, RegistryValueKind.String, mainApp, mainApp.Length + 1);
+                        RegCloseKey(phkRun);
                         RegCloseKey(HKEY_LOCAL_MACHINE);
                     }
                 }
